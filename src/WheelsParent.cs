@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class WheelsParent : MonoBehaviour
+{
+    void Start()
+    {
+    }
+}
