@@ -480,7 +480,7 @@ public class CarHolderManager : MonoBehaviour
 		car.previewRimIndex = car.rimIndex;
 		int wheelIndex = car.rimIndex;
 		Transform wheels = WheelContainer.ins.getWheels(wheelIndex);
-		aiCars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().setWheelsFromContainer(car, wheels);
+		aiCars[aiCars.Count - 1].physicalCar.GetComponent<WheelDrive_HN>().setWheelsFromContainer(car, wheels);
 		initRimColorAI(carIndex);
 	}
 
@@ -522,9 +522,8 @@ public class CarHolderManager : MonoBehaviour
 			car.rimColorGloss = car.stockRimGloss;
 			car.rimColorMetallic = car.stockRimMetallic;
 		}
-		// The wheels parent comes from the player's cars entry for this index, not from the AI
-		// clone that setWheelsFromContainerAI just fitted.
-		CarSetupManager.ins.setRimColor(car, color, cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getWheelsParent());
+		// The wheels parent is the AI copy's that setWheelsFromContainerAI just fitted.
+		CarSetupManager.ins.setRimColor(car, color, aiCars[aiCars.Count - 1].physicalCar.GetComponent<WheelDrive_HN>().getWheelsParent());
 	}
 
 	public void applyCurrentRimColor()
@@ -1198,8 +1197,7 @@ public class CarHolderManager : MonoBehaviour
 
 	public void OnTorqueUpgradeButtonClicked()
 	{
-		// Each upgrade tops out at level 3. The engine check below reads torqueUpgradeLevel as
-		// well.
+		// Each upgrade tops out at level 3.
 		if (cars[getCarIndex()].setupCar.torqueUpgradeLevel >= 3)
 		{
 			GarageManager.ins.showMessageBox("Torque upgrade completed.");
@@ -1215,7 +1213,7 @@ public class CarHolderManager : MonoBehaviour
 
 	public void OnEngineUpgradeButtonClicked()
 	{
-		if (cars[getCarIndex()].setupCar.torqueUpgradeLevel >= 3)
+		if (cars[getCarIndex()].setupCar.engineUpgradeLevel >= 3)
 		{
 			GarageManager.ins.showMessageBox("Engine upgrade completed.");
 		}
@@ -1269,12 +1267,13 @@ public class CarHolderManager : MonoBehaviour
 	{
 		Transform transform = Object.Instantiate(cars[carIndex].physicalCar);
 		transform.tag = "AICar";
+		// Activated before its wheels are read, since a hidden template gives a hidden copy.
+		transform.gameObject.SetActive(value: true);
 		Transform child = transform.GetComponent<WheelDrive_HN>().transform.Find("WheelGroup").GetChild(0);
 		transform.GetComponent<WheelDrive_HN>().setWheels(CarSetupManager.ins.getCar(carIndex), child);
 		// Only the first child of "WheelGroup" is kept as the wheel set. The second child is
 		// destroyed on the clone.
 		Object.Destroy(transform.GetComponent<WheelDrive_HN>().transform.Find("WheelGroup").GetChild(1).gameObject);
-		transform.gameObject.SetActive(value: true);
 		// Each AI copy spawns 5 units along -X from the spawn point, with a random Z offset
 		// between -1 and 1, so several copies do not stack exactly.
 		transform.position = GameObject.Find("SpawnPoint").transform.position + new Vector3(-5f, 0f, Random.Range(-1f, 1f));
@@ -1295,8 +1294,7 @@ public class CarHolderManager : MonoBehaviour
 		transform.GetComponent<WheelDrive_HN>().transform.Find("Cameras").gameObject.SetActive(value: false);
 		transform.GetComponent<WheelDrive_HN>().init();
 		transform.GetComponent<WheelDrive_HN>().isAI = true;
-		// carIndex here is the template car's index, yet it also indexes aiCars, which grows in
-		// spawn order. The two only line up when the Nth spawn uses template index N.
+		// carIndex picks the template's SetupCar; the copy fitted is aiCars' last entry.
 		setWheelsFromContainerAI(carIndex);
 		if (transform.GetComponent<WheelDrive_HN>().runEngineAtAwake)
 		{

@@ -64,6 +64,7 @@ public class CollectibleManager : MonoBehaviour
 
         
         spawnCollectable();
+        changeCurvature();
     }
 
     void spawnCollectable()
@@ -157,9 +158,8 @@ public class CollectibleManager : MonoBehaviour
     IEnumerator changeCurvatureCoroutine()
     {
         curvatureChanging = true;
-        // This is an if, not a loop: one Lerp step is applied, then the vector snaps to the target
-        // without a further ApplyCurvature.
-        if ((curvatureVector - newCurvatureVector).magnitude > 0.001f)
+        // Eases by Lerp steps every 0.05 s until within 0.001 of the target.
+        while ((curvatureVector - newCurvatureVector).magnitude > 0.001f)
         {
             curvatureVector = Vector3.Lerp(curvatureVector, newCurvatureVector, Time.deltaTime);
             HB.ApplyCurvature(curvatureVector);

@@ -151,7 +151,7 @@ public class LevelManager : MonoBehaviour
     {
         coinPayPanel.gameObject.SetActive(true);
 
-        int totalCoins = PlayerPrefs.GetInt("TotalPoints", 0);
+        int totalCoins = PlayerPrefs.GetInt("Coins", 0);
         coinPayPanel.Find("BgImage").Find("TotalCoinsText").GetComponent<Text>().text = "Total Coins: " + totalCoins.ToString();
 
         Text message = coinPayPanel.Find("BgImage").Find("MessageText").GetComponent<Text>();
@@ -172,7 +172,7 @@ public class LevelManager : MonoBehaviour
 
     public void payCoinsForLevel()
     {
-        int totalCoins = PlayerPrefs.GetInt("TotalPoints", 0);
+        int totalCoins = PlayerPrefs.GetInt("Coins", 0);
         if (totalCoins < currentLevelContainer.neededCoins)
         {
             hideCoinPayPanel();
@@ -181,7 +181,7 @@ public class LevelManager : MonoBehaviour
 
 
         totalCoins -= currentLevelContainer.neededCoins;
-        PlayerPrefs.SetInt("TotalPoints", totalCoins);
+        PlayerPrefs.SetInt("Coins", totalCoins);
         PlayerPrefs.Save();
 
         PlayerPrefs.SetInt("CoinsPaidForLevel_" + currentLevelContainer.startLevel, 1);

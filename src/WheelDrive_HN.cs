@@ -321,14 +321,14 @@ public class WheelDrive_HN : MonoBehaviour
         }
 
         // A value of -99 or below marks "never stored". The X offsets of wheel 0 (front) and wheel
-        // 2 (rear) become the defaults and are saved under keys prefixed with the car name.
+        // 2 (rear) become the defaults and are saved under keys prefixed with carName.
         if (activeCar.frontTirePos <= -99f)
         {
             activeCar.frontTirePos = m_Wheels[0].transform.localPosition.x;
             activeCar.rearTirePos = m_Wheels[2].transform.localPosition.x;
 
-            PlayerPrefs.SetFloat(activeCar.name + "_FrontTirePos", activeCar.frontTirePos);
-            PlayerPrefs.SetFloat(activeCar.name + "_RearTirePos", activeCar.rearTirePos);
+            PlayerPrefs.SetFloat(activeCar.carName + "_FrontTirePos", activeCar.frontTirePos);
+            PlayerPrefs.SetFloat(activeCar.carName + "_RearTirePos", activeCar.rearTirePos);
             PlayerPrefs.Save();
         }
     }

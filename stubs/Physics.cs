@@ -1,0 +1,146 @@
+// Stand-in for the Unity engine's physics: no physics engine runs. Rigidbody keeps its velocity (each frame
+// moves its object by it), forces change velocity, wheel colliders keep their settings, raycasts hit nothing.
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+        public Vector3 angularVelocity;
+        public float mass = 1f;
+        public float drag;
+        public float angularDrag = 0.05f;
+        public Vector3 centerOfMass;
+        public bool isKinematic;
+        public bool useGravity = true;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            switch (mode)
+            {
+                case ForceMode.Impulse: velocity += force / mass; break;
+                case ForceMode.VelocityChange: velocity += force; break;
+                case ForceMode.Acceleration: velocity += force * Time.deltaTime; break;
+                default: velocity += force / mass * Time.deltaTime; break;
+            }
+        }
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.rotation * force, mode); }
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { AddForce(force, mode); }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size = Vector3.one;
+        public Vector3 center;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point;
+        public Vector3 normal;
+    }
+
+    /// <summary>What OnCollisionEnter receives; the host makes one from the object that was hit.</summary>
+    public class Collision
+    {
+        readonly ContactPoint contact;
+        public Collision(Transform other, Vector3 contactPoint)
+        {
+            transform = other;
+            contact = new ContactPoint { point = contactPoint, normal = Vector3.up };
+        }
+        public Transform transform { get; }
+        public GameObject gameObject { get { return transform.gameObject; } }
+        public Collider collider { get { return transform.GetComponent<Collider>(); } }
+        public Rigidbody rigidbody { get { return transform.GetComponent<Rigidbody>(); } }
+        public Vector3 relativeVelocity { get; set; }
+        public int contactCount { get { return 1; } }
+        public ContactPoint GetContact(int index) { return contact; }
+    }
+
+    public struct JointSpring
+    {
+        public float spring;
+        public float damper;
+        public float targetPosition;
+    }
+
+    public struct WheelFrictionCurve
+    {
+        public float extremumSlip;
+        public float extremumValue;
+        public float asymptoteSlip;
+        public float asymptoteValue;
+        public float stiffness;
+    }
+
+    public struct WheelHit
+    {
+        public Vector3 point;
+        public Vector3 normal;
+        public float force;
+        public float forwardSlip;
+        public float sidewaysSlip;
+        public Collider collider;
+    }
+
+    public class WheelCollider : Collider
+    {
+        public float radius = 0.5f;
+        public float mass = 20f;
+        public Vector3 center;
+        public float suspensionDistance = 0.3f;
+        public float forceAppPointDistance;
+        public JointSpring suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
+        public WheelFrictionCurve forwardFriction = new WheelFrictionCurve { extremumSlip = 0.4f, extremumValue = 1f, asymptoteSlip = 0.8f, asymptoteValue = 0.5f, stiffness = 1f };
+        public WheelFrictionCurve sidewaysFriction = new WheelFrictionCurve { extremumSlip = 0.2f, extremumValue = 1f, asymptoteSlip = 0.5f, asymptoteValue = 0.75f, stiffness = 1f };
+        public float steerAngle;
+        public float motorTorque;
+        public float brakeTorque;
+        public float rpm;
+        bool grounded;
+        WheelHit hit;
+
+        public bool isGrounded { get { return grounded; } }
+        public bool GetGroundHit(out WheelHit wheelHit) { wheelHit = hit; return grounded; }
+
+        /// <summary>Sets the ground contact the wheel reports (not in Unity; the host or a test calls it).</summary>
+        public void SetGroundHit(bool isGrounded, float forwardSlip, float sidewaysSlip)
+        {
+            grounded = isGrounded;
+            hit = new WheelHit { point = transform.position, normal = Vector3.up, forwardSlip = forwardSlip, sidewaysSlip = sidewaysSlip };
+        }
+
+        public void GetWorldPose(out Vector3 pos, out Quaternion quat)
+        {
+            pos = transform.TransformPoint(center);
+            quat = transform.rotation * Quaternion.Euler(0f, steerAngle, 0f);
+        }
+
+        public void ConfigureVehicleSubsteps(float speedThreshold, int stepsBelowThreshold, int stepsAboveThreshold) { }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point;
+        public Vector3 normal;
+        public float distance;
+        public Collider collider;
+        public Transform transform { get { return collider == null ? null : collider.transform; } }
+    }
+
+    public static class Physics
+    {
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = new RaycastHit(); return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return false; }
+    }
+}
