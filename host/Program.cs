@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// The host: registers the scenes and runs the commands read from standard input, one a line,
@@ -27,5 +28,9 @@ public static class Program
                 Console.WriteLine(output);
             }
         }
+        // As Unity does when the player quits: the scene's objects are destroyed (OnDestroy runs)
+        // and PlayerPrefs are written.
+        Engine.Reset();
+        PlayerPrefs.Save();
     }
 }
