@@ -18,10 +18,8 @@ namespace UnityEngine
         float vol = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool playOnAwake = true;
         public float minDistance = 1f;
         public float maxDistance = 500f;
-        public float spatialBlend;
         bool playing;
         float startTime;
 
@@ -32,7 +30,6 @@ namespace UnityEngine
         public bool isPlaying { get { return playing && (loop || clip == null || Time.time - startTime < clip.length); } }
         public void Play() { playing = true; startTime = Time.time; }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
         public void PlayOneShot(AudioClip oneShotClip) { PlayOneShot(oneShotClip, 1f); }
         public void PlayOneShot(AudioClip oneShotClip, float volumeScale) { oneShots.Add(oneShotClip); }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         string objectName = "";
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
-        public int GetInstanceID() { return instanceId; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -36,10 +35,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (obj) Engine.ScheduleDestroy(obj, Time.time + t); }
-        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
 
-        public static T FindObjectOfType<T>() where T : Object { var all = FindObjectsOfType<T>(); return all.Length > 0 ? all[0] : null; }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var found = new List<T>();
@@ -76,7 +72,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && !destroyed && (tr.parent == null || tr.parent.go.activeInHierarchy); } }
-        public bool CompareTag(string t) { return tag == t; }
         internal void ForceActive(bool value) { active = value; }
 
         public void SetActive(bool value)
@@ -98,7 +93,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default(T); }
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
         public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in components) if (c is T t) l.Add(t); return l.ToArray(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { var a = GetComponentsInChildren<T>(includeInactive); return a.Length > 0 ? a[0] : default(T); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var l = new List<T>();
@@ -147,12 +141,10 @@ namespace UnityEngine
         public Transform transform { get { return go.tr; } }
         public override string name { get { return go.name; } set { go.name = value; } }
         public string tag { get { return go.tag; } set { go.tag = value; } }
-        public bool CompareTag(string t) { return go.tag == t; }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
         public void SendMessage(string methodName, object value = null) { go.SendMessage(methodName, value); }
@@ -180,8 +172,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
         public static void print(object message) { Debug.Log(message); }
     }
 

@@ -24,15 +24,9 @@ namespace UnityEngine
         public Vector3 normalized { get { return Normalize(this); } }
         public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-        public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector3 MoveTowards(Vector3 a, Vector3 b, float maxDelta)
-        {
-            Vector3 d = b - a; float m = d.magnitude;
-            return m <= maxDelta || m == 0f ? b : a + d / m * maxDelta;
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -111,21 +105,6 @@ namespace UnityEngine
         static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; if (a >= 359.9999f) a = 0f; return a; }
 
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            Vector3 f = forward.normalized;
-            float yaw = (float)Math.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-            float pitch = -(float)Math.Asin(Mathf.Clamp(f.y, -1f, 1f)) * Mathf.Rad2Deg;
-            return Euler(pitch, yaw, 0f);
-        }
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            var q = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-            float m = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return Lerp(a, b, t); }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
@@ -152,9 +131,6 @@ namespace UnityEngine
         public static Color black { get { return new Color(0, 0, 0); } }
         public static Color red { get { return new Color(1, 0, 0); } }
         public static Color green { get { return new Color(0, 1, 0); } }
-        public static Color blue { get { return new Color(0, 0, 1); } }
-        public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f); } }
-        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
         public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
         public static bool operator ==(Color x, Color y)
@@ -173,34 +149,16 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = 1.401298E-45f;
-        public const float Infinity = float.PositiveInfinity;
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
         public static float InverseLerp(float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0f; }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
         public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Abs(float v) { return Math.Abs(v); }
         public static int Abs(int v) { return Math.Abs(v); }
-        public static float Min(float a, float b) { return a < b ? a : b; }
-        public static float Max(float a, float b) { return a > b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
-        public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
-        public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-        public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-        public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Round(float f) { return (float)Math.Round(f); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static float Repeat(float t, float length) { return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Math.Abs(t - length); }
-        public static float MoveTowards(float a, float b, float maxDelta) { return Math.Abs(b - a) <= maxDelta ? b : a + Sign(b - a) * maxDelta; }
-        public static bool Approximately(float a, float b) { return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f); }
         public static float LinearToGammaSpace(float value)
         {
             if (value <= 0f) return 0f;
@@ -237,7 +195,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
         public static int NameToLayer(string name) { return Array.IndexOf(names, name); }
-        public static int GetMask(params string[] layers) { int m = 0; foreach (var l in layers) { int i = NameToLayer(l); if (i >= 0) m |= 1 << i; } return m; }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }

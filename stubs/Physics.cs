@@ -7,13 +7,10 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public float mass = 1f;
         public float drag;
-        public float angularDrag = 0.05f;
         public Vector3 centerOfMass;
         public bool isKinematic;
-        public bool useGravity = true;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -44,7 +41,6 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point;
-        public Vector3 normal;
     }
 
     /// <summary>What OnCollisionEnter receives; the host makes one from the object that was hit.</summary>
@@ -54,14 +50,9 @@ namespace UnityEngine
         public Collision(Transform other, Vector3 contactPoint)
         {
             transform = other;
-            contact = new ContactPoint { point = contactPoint, normal = Vector3.up };
+            contact = new ContactPoint { point = contactPoint };
         }
         public Transform transform { get; }
-        public GameObject gameObject { get { return transform.gameObject; } }
-        public Collider collider { get { return transform.GetComponent<Collider>(); } }
-        public Rigidbody rigidbody { get { return transform.GetComponent<Rigidbody>(); } }
-        public Vector3 relativeVelocity { get; set; }
-        public int contactCount { get { return 1; } }
         public ContactPoint GetContact(int index) { return contact; }
     }
 
@@ -84,11 +75,8 @@ namespace UnityEngine
     public struct WheelHit
     {
         public Vector3 point;
-        public Vector3 normal;
-        public float force;
         public float forwardSlip;
         public float sidewaysSlip;
-        public Collider collider;
     }
 
     public class WheelCollider : Collider
@@ -96,7 +84,6 @@ namespace UnityEngine
         public float radius = 0.5f;
         public float mass = 20f;
         public Vector3 center;
-        public float suspensionDistance = 0.3f;
         public float forceAppPointDistance;
         public JointSpring suspensionSpring = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
         public WheelFrictionCurve forwardFriction = new WheelFrictionCurve { extremumSlip = 0.4f, extremumValue = 1f, asymptoteSlip = 0.8f, asymptoteValue = 0.5f, stiffness = 1f };
@@ -108,14 +95,13 @@ namespace UnityEngine
         bool grounded;
         WheelHit hit;
 
-        public bool isGrounded { get { return grounded; } }
         public bool GetGroundHit(out WheelHit wheelHit) { wheelHit = hit; return grounded; }
 
         /// <summary>Sets the ground contact the wheel reports (not in Unity; the host or a test calls it).</summary>
         public void SetGroundHit(bool isGrounded, float forwardSlip, float sidewaysSlip)
         {
             grounded = isGrounded;
-            hit = new WheelHit { point = transform.position, normal = Vector3.up, forwardSlip = forwardSlip, sidewaysSlip = sidewaysSlip };
+            hit = new WheelHit { point = transform.position, forwardSlip = forwardSlip, sidewaysSlip = sidewaysSlip };
         }
 
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
@@ -130,17 +116,12 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
-        public Collider collider;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics
     {
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = new RaycastHit(); return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return false; }
     }
 }

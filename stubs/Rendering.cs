@@ -29,8 +29,6 @@ namespace UnityEngine
         public Color GetColor(string property) { return colors.TryGetValue(property, out var c) ? c : Color.white; }
         public void SetFloat(string property, float value) { floats[property] = value; }
         public float GetFloat(string property) { return floats.TryGetValue(property, out var f) ? f : 0f; }
-        public bool HasProperty(string property) { return colors.ContainsKey(property) || floats.ContainsKey(property); }
-        public void EnableKeyword(string keyword) { }
         public IEnumerable<KeyValuePair<string, Color>> Colors { get { return colors; } }
         public IEnumerable<KeyValuePair<string, float>> Floats { get { return floats; } }
     }
@@ -42,7 +40,6 @@ namespace UnityEngine
         bool ownsMaterials;
 
         public Material[] sharedMaterials { get { return (Material[])shared.Clone(); } set { shared = (Material[])value.Clone(); ownsMaterials = false; } }
-        public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
 
         /// <summary>A new array holding this renderer's own material instances, made on first use.</summary>
         public Material[] materials
@@ -66,12 +63,9 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class Sprite : Object { }
-
     public class SpriteRenderer : Renderer
     {
         public Color color = Color.white;
-        public Sprite sprite;
     }
 
     public class Texture : Object
@@ -94,17 +88,12 @@ namespace UnityEngine
         public void Apply() { }
     }
 
-    public class AnimationCurve
-    {
-        public float Evaluate(float time) { return 0f; }
-    }
+    public class AnimationCurve { }
 
     public class ParticleSystem : Component
     {
-        float startSpeed = 5f, startLifetime = 5f, rateOverTime = 10f;
-        bool emissionEnabled = true;
+        float startSpeed = 5f, startLifetime = 5f;
         public bool isPlaying { get; private set; } = true;
-        public bool isStopped { get { return !isPlaying; } }
         public float duration = 5f;
         public bool loop = true;
 
@@ -137,10 +126,7 @@ namespace UnityEngine
 
         public struct EmissionModule
         {
-            readonly ParticleSystem ps;
-            internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
-            public float rateOverTimeMultiplier { get { return ps.rateOverTime; } set { ps.rateOverTime = value; } }
+            internal EmissionModule(ParticleSystem ps) { }
         }
     }
 
@@ -153,12 +139,5 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public static Camera main { get { foreach (var go in Engine.Objects) if (go.activeInHierarchy && go.CompareTag("MainCamera") && go.GetComponent<Camera>() != null) return go.GetComponent<Camera>(); return null; } }
-    }
-
-    public class Light : Behaviour
-    {
-        public float intensity = 1f;
-        public Color color = Color.white;
     }
 }

@@ -11,12 +11,8 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return time; } }
-        internal static void Advance(float dt) { deltaTime = dt; time += dt; frameCount++; }
-        internal static void Reset() { time = 0f; deltaTime = 0f; frameCount = 0; }
+        internal static void Advance(float dt) { deltaTime = dt; time += dt; }
+        internal static void Reset() { time = 0f; deltaTime = 0f; }
     }
 
     /// <summary>
@@ -57,10 +53,7 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") { return Get(key, 's') ?? defaultValue; }
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, 's', value.Replace('\n', ' ').Replace('\t', ' ')); }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -85,11 +78,9 @@ namespace UnityEngine
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         public static Vector3 acceleration { get; set; }
-        public static int touchCount { get { return 0; } }
 
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out var v) ? v : 0f; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
 
         public static void SetAxis(string axisName, float value) { axes[axisName] = Mathf.Clamp(value, -1f, 1f); }
         public static void SetKeyDown(KeyCode key) { keysDown.Add(key); }
@@ -107,9 +98,7 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isPlaying { get { return true; } }
-        public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
-        public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
     public static class Debug
@@ -117,12 +106,9 @@ namespace UnityEngine
         /// <summary>Where log lines go (not in Unity); the console by default.</summary>
         public static Action<string> LogHandler = Console.WriteLine;
         public static void Log(object message) { LogHandler(message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message) { LogHandler("Warning: " + message); }
         public static void LogError(object message) { LogHandler("Error: " + message); }
-        public static void LogException(Exception exception) { LogHandler("Exception: " + exception); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
     public static class SleepTimeout

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parent_;
@@ -19,8 +17,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public int GetSiblingIndex() { return parent_ == null ? 0 : parent_.children.IndexOf(this); }
-        public void SetAsLastSibling() { if (parent_ != null) { parent_.children.Remove(this); parent_.children.Add(this); } }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -80,7 +76,6 @@ namespace UnityEngine
         public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -89,16 +84,7 @@ namespace UnityEngine
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
-        public void Translate(Vector3 t) { position += rotation * t; }
-        public void LookAt(Transform target) { rotation = Quaternion.LookRotation(target.position - position); }
     }
 }

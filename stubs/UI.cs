@@ -14,9 +14,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public int listenerCount { get { return listeners.Count; } }
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 
@@ -24,7 +22,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
     }
@@ -40,13 +37,10 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Image : Graphic
     {
-        public Sprite sprite;
-        public float fillAmount = 1f;
     }
 
     public class Selectable : Behaviour
@@ -83,7 +77,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public void SetValueWithoutNotify(float v) { current = Mathf.Clamp(v, minValue, maxValue); }
     }
 
     public class Scrollbar : Selectable

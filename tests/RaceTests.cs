@@ -94,6 +94,20 @@ public class RaceTests
     }
 
     [Fact]
+    public void TractionControlEasesSteeringTowardTheWayTheCarMovesWhileAWheelSlips()
+    {
+        using (var play = new Play("Level1", "ControlType=1"))
+        {
+            WheelCollider front = play.Get<WheelCollider>(Wheels + "FL");
+            play.Run("speed 100", "press LeftButton", "frames 2");
+            Assert.Equal(-30f, front.steerAngle);
+            front.SetGroundHit(true, 0.2f, 0.1f);
+            play.Run("frames 2");
+            Assert.InRange(front.steerAngle, -29f, -1f);
+        }
+    }
+
+    [Fact]
     public void R3_ThirdAcceptedTileZoneEntryMovesTheFirstTileAhead()
     {
         using (var play = new Play("Level1"))
