@@ -30,6 +30,8 @@ public static class Commands
         "enter NAME            the player's car drives into that trigger (OnTriggerEnter)\n" +
         "hit NAME              the player's car hits that object (OnCollisionEnter)\n" +
         "send OBJECT METHOD [ARGS]  call a public method of a component on OBJECT and print what it returns\n" +
+        "                      (refused for OnCoinsPurchased, OnRewardedAdReward and ProcessPurchase:\n" +
+        "                      only a paid purchase or a finished rewarded ad pays coins)\n" +
         "show                  the screen: every active UI object with its text, value or state\n" +
         "show NAME             an object's position, active flag and components' state\n" +
         "platform NAME         set Application.platform (LinuxPlayer, Android, IPhonePlayer, ...)\n" +
@@ -181,6 +183,9 @@ public static class Commands
         return "";
     }
 
+    /// <summary>The methods that pay coins, which only the store's and the ad network's answers call.</summary>
+    static readonly string[] Paying = { "OnCoinsPurchased", "OnRewardedAdReward", "ProcessPurchase" };
+
     /// <summary>
     /// Calls the first public method of that name and argument count, on any component of the
     /// object, whose parameters the arguments convert to.
@@ -188,6 +193,10 @@ public static class Commands
     static string send(List<string> args)
     {
         need(args, 2);
+        if (Array.IndexOf(Paying, args[2]) >= 0)
+        {
+            return "error: send does not call " + args[2] + ": only a paid purchase or a finished rewarded ad pays coins";
+        }
         GameObject go = find(args[1], false, null);
         int count = args.Count - 3;
         foreach (Component c in go.GetComponents<Component>())

@@ -90,7 +90,7 @@ public class TimeManager : MonoBehaviour
             
             // Year 1900 is the default read when no time was saved, so a first run schedules the
             // next life one interval ahead and grants none.
-            if(networkTime.Year == 1900 || leaveTime.Year == 1900)
+            if(newLifeTime.Year == 1900 || leaveTime.Year == 1900)
             {
                 DateTime time = new DateTime(networkTime.Year,networkTime.Month,networkTime.Day,networkTime.Hour,networkTime.Minute,networkTime.Second);
                 time = time.AddMinutes(newlifeTimeMinutes);
@@ -181,9 +181,12 @@ public class TimeManager : MonoBehaviour
     {
         TimeSpan timespan = newLifeTime - networkTime;
 
-        // A due time already passed gives negative minutes and seconds here, unlike
-        // getTimeToNewLifeInSeconds.
+        // Clamped as in getTimeToNewLifeInSeconds, so a due time already passed shows 00:00.
         int totalSec =(int)timespan.TotalSeconds;
+        if (totalSec <0)
+        {
+            totalSec = 0;
+        }
         int sec = totalSec % 60;
         int min = (totalSec / 60) % 60;
         return string.Format("{0:00}:{1:00}", min, sec);             

@@ -47,6 +47,20 @@ public class ShopTests
     }
 
     [Fact]
+    public void HostSendPaysNoCoinsForThePurchaseAndAdRewardMethods()
+    {
+        using (var play = Garage("Coins=100"))
+        {
+            foreach (var line in new[] { "send GarageManager OnCoinsPurchased 5500", "send GarageManager OnRewardedAdReward 100", "send IAPManager ProcessPurchase x" })
+            {
+                Assert.StartsWith("error: send does not call", Commands.Run(line));
+            }
+            Assert.Equal(100, PlayerPrefs.GetInt("Coins"));
+            Assert.Equal("100", play.Text("CoinInfo/CoinText"));
+        }
+    }
+
+    [Fact]
     public void PaidPurchaseAddsAndSavesTheCoinsAndOkClosesTheShop()
     {
         using (var play = Garage("Coins=100"))

@@ -147,6 +147,18 @@ public class TrackMenuTests
     }
 
     [Fact]
+    public void T4_AFirstVisitThatDoesNotCheckForLivesLeavesTheNextVisitAFirstRun()
+    {
+        using (var play = new Play("TrackMenu"))
+        {
+            play.Load("Garage");
+            play.Load("TrackMenu");
+            Assert.Equal(0, Timer(play, "checkNewLife"));
+            Assert.InRange(Timer(play, "getTimeToNewLifeInSeconds"), 1790, 1800);
+        }
+    }
+
+    [Fact]
     public void T4_LaterRunGrantsTheLivesEarnedSinceAndCountsDownTheRestOfTheInterval()
     {
         DateTime now = DateTime.Now;
@@ -154,6 +166,7 @@ public class TrackMenuTests
         using (var play = new Play("TrackMenu", prefs))
         {
             Assert.Equal(0, Timer(play, "getTimeToNewLifeInSeconds"));
+            Assert.Equal("\"00:00\"\n", play.Run("send TimeManager getNewLifeTimerString"));
             Assert.Equal(3, Timer(play, "checkNewLife"));
             Assert.InRange(Timer(play, "getTimeToNewLifeInSeconds"), 1490, 1500);
             Assert.InRange((Saved("NewLifeTime") - DateTime.Now).TotalMinutes, 24, 25.1);
