@@ -179,14 +179,8 @@ public class TimeManager : MonoBehaviour
 
     public string getNewLifeTimerString()
     {
-        TimeSpan timespan = newLifeTime - networkTime;
-
-        // Clamped as in getTimeToNewLifeInSeconds, so a due time already passed shows 00:00.
-        int totalSec =(int)timespan.TotalSeconds;
-        if (totalSec <0)
-        {
-            totalSec = 0;
-        }
+        // Never negative, so a due time already passed shows 00:00.
+        int totalSec = getTimeToNewLifeInSeconds();
         int sec = totalSec % 60;
         int min = (totalSec / 60) % 60;
         return string.Format("{0:00}:{1:00}", min, sec);             
