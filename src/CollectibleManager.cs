@@ -104,7 +104,7 @@ public class CollectibleManager : MonoBehaviour
                 collectible = Instantiate(collectiblePrefabs[index], wheelDrive.transform.position + spawnPoint.transform.forward * (150f + i * 10f), Quaternion.identity);
                 // Only x and y are overridden; z keeps the distance ahead from the instantiation.
                 collectible.position = new Vector3(spawnPoint.position.x + randX, wheelDrive.transform.position.y + 1f, collectible.position.z);
-                // Only index 0 items are destroyed after 30 seconds.
+                // Items are destroyed after 30 seconds, so missed ones do not pile up.
                 Destroy(collectible.gameObject, 30f);
                 yield return new WaitForSeconds(0.05f);
             }
@@ -115,6 +115,7 @@ public class CollectibleManager : MonoBehaviour
                 float ranE = Random.Range(0, 360f);
                 collectible.eulerAngles = new Vector3(0, ranE, 0);
                 collectible.position = new Vector3(spawnPoint.position.x + randX, wheelDrive.transform.position.y + 0.1f, collectible.position.z);
+                Destroy(collectible.gameObject, 30f);
                 yield return new WaitForSeconds(0.05f);
             }
         }

@@ -169,6 +169,9 @@ public class SetupCar : MonoBehaviour
         else
         {
             rimColor = new Color(rimColorR, rimColorG, rimColorB);
+            previousRimColor = rimColor;
+            previousRimColorGloss = rimColorGloss;
+            previousRimColorMetallic = rimColorMetallic;
         }
         suspensionIndex = savedSuspensionIndex;
         lightIndex = savedLightIndex;
@@ -182,6 +185,7 @@ public class SetupCar : MonoBehaviour
         //car parts' upgrade levels
         engineUpgradeLevel = savedEngineUpgradeLevel;
         torqueUpgradeLevel = savedTorqueUpgradeLevel;
+        topSpeedUpgradeLevel = savedTopSpeedUpgradeLevel;
         accelerationUpgradeLevel = savedAccelerationUpgradeLevel;
         brakeUpgradeLevel = savedBrakeUpgradeLevel;
 
@@ -234,6 +238,9 @@ public class SetupCar : MonoBehaviour
         {
             bodyColor = new Color(bodyColorR, bodyColorG, bodyColorB, 1f);
             setBodyColor(bodyColor);
+            previousBodyColor = bodyColor;
+            previousBodyColorGloss = bodyColorGloss;
+            previousBodyColorMetallic = bodyColorMetallic;
         }
         else
         {
@@ -323,7 +330,8 @@ public class SetupCar : MonoBehaviour
     }
 
     /// <summary>
-    /// Undoes an unsaved body preview by restoring the values captured at the last saveBodyColor.
+    /// Undoes an unsaved body preview by restoring the values loaded or captured at the last
+    /// saveBodyColor.
     /// </summary>
     public void resetBodyColor()
     {
@@ -462,8 +470,8 @@ public class SetupCar : MonoBehaviour
     }
 
     /// <summary>
-    /// Restores the rim as it was at the last saveRimColor, looking the wheels up through the
-    /// holder rather than physicalCar.
+    /// Restores the rim as it was loaded or at the last saveRimColor, looking the wheels up
+    /// through the holder rather than physicalCar.
     /// </summary>
     public void resetRimColor()
     {

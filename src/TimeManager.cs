@@ -89,9 +89,11 @@ public class TimeManager : MonoBehaviour
             int totalMinutesRemain = totalMinuteGap % newlifeTimeMinutes;
             
             // Year 1900 is the default read when no time was saved, so a first run schedules the
-            // next life one interval ahead and grants none.
+            // next life one interval ahead and grants none; leaveTime is then taken as now, so
+            // later checks in the same session grant the lives that come due.
             if(newLifeTime.Year == 1900 || leaveTime.Year == 1900)
             {
+                leaveTime = networkTime;
                 DateTime time = new DateTime(networkTime.Year,networkTime.Month,networkTime.Day,networkTime.Hour,networkTime.Minute,networkTime.Second);
                 time = time.AddMinutes(newlifeTimeMinutes);
 

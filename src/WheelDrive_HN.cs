@@ -1914,9 +1914,8 @@ public class WheelDrive_HN : MonoBehaviour
             transform.Find("ReverseLights").gameObject.SetActive(false);
         }
 
-        // Asking for reverse while already rolling backwards starts a reverse shift every frame.
-        // It bypasses the changingGear guard, so several coroutines can overlap.
-        if (gasInput < 0)
+        // Asking for reverse while rolling backwards shifts to reverse, unless a shift is under way.
+        if (gasInput < 0 && !changingGear)
         {
             if (transform.InverseTransformDirection(GetComponent<Rigidbody>().velocity).z < 0)
             {
@@ -1984,9 +1983,9 @@ public class WheelDrive_HN : MonoBehaviour
     /// </summary>
     internal IEnumerator changeGearCoroutine(int gear)
     {
-        // This only waits one frame; shifting into the current gear still runs the full shift.
+        // Shifting into the current gear does nothing.
         if (currentGear == gear)
-            yield return null;
+            yield break;
 
         if (gear > totalGears || gear < -1)
         {

@@ -34,6 +34,14 @@ public partial class GarageTests
 
             play.Run("click BodyPaintButton", "click ColorButton 5", "click CloseColorMenuButton");
             Assert.Equal("RGBA(1.000, 0.500, 0.000, 1.000)", Mat(play, Body).GetColor("_Color").ToString());
+
+            // Issue 14, find 4: closing the menu on an owned car loaded with its saved colour
+            // painted it transparent black.
+            PlayerPrefs.SetInt("Coupe_Purchased", 1);
+            play.Load("Garage");
+            play.Run("click CustomizeButton", "click PaintButton", "click BodyPaintButton", "click NextCarButton", "click CloseColorMenuButton");
+            Assert.Equal("RGBA(0.100, 0.200, 0.800, 1.000)", Mat(play, Cars + "Coupe/Body").GetColor("_Color").ToString());
+            Assert.Equal(0.92f, Mat(play, Cars + "Coupe/Body").GetFloat("_Glossiness"), 3);
         }
     }
 
@@ -57,6 +65,15 @@ public partial class GarageTests
             play.Run("click SaveColorButton");
             Assert.Equal(0.1f, PlayerPrefs.GetFloat("Hatchback_RimColorR_0"), 3);
             Assert.Equal(0.6f, PlayerPrefs.GetFloat("Hatchback_RimColorG_0"), 3);
+
+            // Issue 14, find 5: the same for the rims of an owned car loaded with its saved rim.
+            PlayerPrefs.SetInt("Coupe_Purchased", 1);
+            play.Load("Garage");
+            string coupeRim = Cars + "Coupe/WheelGroup/Rim_Sport/WheelFL/Rim";
+            string saved = Mat(play, coupeRim).GetColor("_Color").ToString();
+            play.Run("click CustomizeButton", "click PaintButton", "click RimPaintButton", "click NextCarButton", "click CloseColorMenuButton");
+            Assert.Equal(saved, Mat(play, coupeRim).GetColor("_Color").ToString());
+            Assert.NotEqual(0f, Mat(play, coupeRim).GetColor("_Color").a);
         }
     }
 

@@ -124,10 +124,11 @@ public partial class GarageTests
     }
 
     // Issue 7, mend 1: the engine button checked torqueUpgradeLevel, so the engine went past level 3.
+    // Issue 14, find 1: a saved top speed level was read and then dropped.
     [Fact]
     public void EngineUpgrade_StopsAtLevel3WithCompletedMessage()
     {
-        using (var play = new Play("Garage", "Coins=5000", "Hatchback_EngineUpgradeLevel=2"))
+        using (var play = new Play("Garage", "Coins=5000", "Hatchback_EngineUpgradeLevel=2", "Hatchback_TopSpeedUpgradeLevel=3"))
         {
             play.Run("click UpgradeButton", "click EngineUpgradeButton", "click YesButton");
             Assert.Equal("Level 3", play.Text(C + "UpgradePanel/BgImage/EngineLevelText"));
@@ -137,6 +138,9 @@ public partial class GarageTests
             Assert.False(play.Active(C + "PurchaseConfirmationImage"));
             Assert.Equal(3, PlayerPrefs.GetInt("Hatchback_EngineUpgradeLevel"));
             Assert.Equal(3500, PlayerPrefs.GetInt("Coins"));
+
+            play.Run("click OkButton", "click TopSpeedUpgradeButton");
+            Assert.Equal("Top Speed upgrade completed.", play.Text(C + "MessageBoxImage/Text"));
         }
     }
 

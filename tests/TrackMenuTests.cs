@@ -146,6 +146,20 @@ public class TrackMenuTests
         }
     }
 
+    // Issue 14, find 2: the first session kept treating every check as a first run.
+    [Fact]
+    public void T4_FirstSessionGrantsTheLivesThatComeDueWhileItLasts()
+    {
+        using (var play = new Play("TrackMenu"))
+        {
+            play.Get<TimeManager>("TimeManager").newlifeTimeMinutes = 1;
+            Assert.Equal(0, Timer(play, "checkNewLife"));
+            play.Run("frames 3700");
+            Assert.Equal(1, Timer(play, "checkNewLife"));
+            Assert.InRange(Timer(play, "getTimeToNewLifeInSeconds"), 57, 60);
+        }
+    }
+
     [Fact]
     public void T4_AFirstVisitThatDoesNotCheckForLivesLeavesTheNextVisitAFirstRun()
     {
