@@ -82,12 +82,12 @@ public class CarHolderManager : MonoBehaviour
 		// Builds one Car entry per WheelDrive_HN found under the "Cars" child, so the order of
 		// those children fixes every car index used elsewhere. addSetupCar and getCar rely on that
 		// order.
-		WheelDrive_HN[] componentsInChildren = transform.Find("Cars").GetComponentsInChildren<WheelDrive_HN>();
-		cars = new Car[componentsInChildren.Length];
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		WheelDrive_HN[] wheelDrives = transform.Find("Cars").GetComponentsInChildren<WheelDrive_HN>();
+		cars = new Car[wheelDrives.Length];
+		for (int i = 0; i < wheelDrives.Length; i++)
 		{
 			cars[i] = new Car();
-			cars[i].physicalCar = componentsInChildren[i].transform;
+			cars[i].physicalCar = wheelDrives[i].transform;
 			cars[i].isAI = false;
 		}
 		aiCars = new List<Car>();
@@ -153,11 +153,11 @@ public class CarHolderManager : MonoBehaviour
 	{
 		// Mirror of nextOwnedCar going backward. With no earlier owned, active car the index is
 		// unchanged, and updateOwnedCar then returns early.
-		for (int num = Mathf.Clamp(ownedCarIndex - 1, 0, cars.Length - 1); num >= 0; num--)
+		for (int i = Mathf.Clamp(ownedCarIndex - 1, 0, cars.Length - 1); i >= 0; i--)
 		{
-			if (CarSetupManager.ins.isCarOwned(num) && CarSetupManager.ins.isCarActive(num))
+			if (CarSetupManager.ins.isCarOwned(i) && CarSetupManager.ins.isCarActive(i))
 			{
-				ownedCarIndex = num;
+				ownedCarIndex = i;
 				break;
 			}
 		}
@@ -197,12 +197,12 @@ public class CarHolderManager : MonoBehaviour
 		setWheelsFromContainer();
 		// A negative rimIndex means no rim has been chosen, so the car's stock rim is shown
 		// instead.
-		int num = currentCar.rimIndex;
-		if (num < 0)
+		int rimIndex = currentCar.rimIndex;
+		if (rimIndex < 0)
 		{
-			num = currentCar.stockRimIndex;
+			rimIndex = currentCar.stockRimIndex;
 		}
-		WheelContainer.ins.setWheelIndex(num);
+		WheelContainer.ins.setWheelIndex(rimIndex);
 		if (currentCar.physicalCar.GetComponent<WheelDrive_HN>().runEngineAtAwake)
 		{
 			currentCar.physicalCar.GetComponent<WheelDrive_HN>().startEngine();
@@ -232,11 +232,11 @@ public class CarHolderManager : MonoBehaviour
 
 	private void previousCar()
 	{
-		for (int num = Mathf.Clamp(carIndex - 1, 0, cars.Length - 1); num >= 0; num--)
+		for (int i = Mathf.Clamp(carIndex - 1, 0, cars.Length - 1); i >= 0; i--)
 		{
-			if (!CarSetupManager.ins.isCarOwned(num) && CarSetupManager.ins.isCarActive(num))
+			if (!CarSetupManager.ins.isCarOwned(i) && CarSetupManager.ins.isCarActive(i))
 			{
-				carIndex = num;
+				carIndex = i;
 				break;
 			}
 		}
@@ -286,12 +286,12 @@ public class CarHolderManager : MonoBehaviour
 			showBuyButton();
 		}
 		setWheelsFromContainer();
-		int num = currentCar.rimIndex;
-		if (num < 0)
+		int rimIndex = currentCar.rimIndex;
+		if (rimIndex < 0)
 		{
-			num = currentCar.stockRimIndex;
+			rimIndex = currentCar.stockRimIndex;
 		}
-		WheelContainer.ins.setWheelIndex(num);
+		WheelContainer.ins.setWheelIndex(rimIndex);
 	}
 
 	private int getCarIndexByName(string name)
@@ -677,53 +677,53 @@ public class CarHolderManager : MonoBehaviour
 		{
 			return;
 		}
-		Transform transform = GarageManager.ins.getCanvas().Find("CarDetailsPanel");
-		transform.Find("TopSpeedValueText").GetComponent<Text>().text = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().topSpeed
+		Transform detailsPanel = GarageManager.ins.getCanvas().Find("CarDetailsPanel");
+		detailsPanel.Find("TopSpeedValueText").GetComponent<Text>().text = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().topSpeed
 			.ToString() + " km/h";
-		transform.Find("AccelerationValueText").GetComponent<Text>().text = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().accelerationSeconds
+		detailsPanel.Find("AccelerationValueText").GetComponent<Text>().text = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().accelerationSeconds
 			.ToString() + " s";
-		transform.Find("HPValueText").GetComponent<Text>().text = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().HP.ToString();
-		transform.Find("BuyButton").Find("Text").GetComponent<Text>()
+		detailsPanel.Find("HPValueText").GetComponent<Text>().text = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().HP.ToString();
+		detailsPanel.Find("BuyButton").Find("Text").GetComponent<Text>()
 			.text = CarSetupManager.ins.getDefaultPrice(carIndex).ToString();
-		transform.Find("BuyButton").gameObject.SetActive(value: true);
+		detailsPanel.Find("BuyButton").gameObject.SetActive(value: true);
 		// The price text is filled in even for owned cars; the button itself is hidden in owned
 		// mode.
 		if (bShowOwnedCars)
 		{
-			transform.Find("BuyButton").gameObject.SetActive(value: false);
+			detailsPanel.Find("BuyButton").gameObject.SetActive(value: false);
 		}
 		// Bars are scaled, not filled. For example, a topSpeed of 240 gives 240 / 2 = 120, and the
 		// main bar is capped at 195 while the upgrade bars are capped at 97.
-		float num = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().topSpeed / 2f;
-		num = Mathf.Clamp(num, 0f, 195f);
-		transform.Find("TopSpeedBar").Find("FrameImage").Find("FillImage")
-			.localScale = new Vector3(num, 1f, 1f);
-		float num2 = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getTopSpeedUpgradeAmount() / 2f;
-		num2 = Mathf.Clamp(num2, 0f, 97f);
-		transform.Find("TopSpeedBar").Find("Upgrade").Find("FrameImage")
+		float barScale = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().topSpeed / 2f;
+		barScale = Mathf.Clamp(barScale, 0f, 195f);
+		detailsPanel.Find("TopSpeedBar").Find("FrameImage").Find("FillImage")
+			.localScale = new Vector3(barScale, 1f, 1f);
+		float upgradeBarScale = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getTopSpeedUpgradeAmount() / 2f;
+		upgradeBarScale = Mathf.Clamp(upgradeBarScale, 0f, 97f);
+		detailsPanel.Find("TopSpeedBar").Find("Upgrade").Find("FrameImage")
 			.Find("FillImage")
-			.localScale = new Vector3(num2, 1f, 1f);
+			.localScale = new Vector3(upgradeBarScale, 1f, 1f);
 		// Faster is longer: 10 s gives 0 and 4 s gives (10 - 4) * 20 = 120. Anything at 10 s or
 		// slower clamps to 0, and anything at 0.25 s or faster hits the 195 cap.
-		num = (10f - cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().accelerationSeconds) * 20f;
-		num = Mathf.Clamp(num, 0f, 195f);
-		transform.Find("AccelerationBar").Find("FrameImage").Find("FillImage")
-			.localScale = new Vector3(num, 1f, 1f);
-		num2 = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getAccelerationUpgradeAmount() * 10f;
-		num2 = Mathf.Clamp(num2, 0f, 97f);
-		transform.Find("AccelerationBar").Find("Upgrade").Find("FrameImage")
+		barScale = (10f - cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().accelerationSeconds) * 20f;
+		barScale = Mathf.Clamp(barScale, 0f, 195f);
+		detailsPanel.Find("AccelerationBar").Find("FrameImage").Find("FillImage")
+			.localScale = new Vector3(barScale, 1f, 1f);
+		upgradeBarScale = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getAccelerationUpgradeAmount() * 10f;
+		upgradeBarScale = Mathf.Clamp(upgradeBarScale, 0f, 97f);
+		detailsPanel.Find("AccelerationBar").Find("Upgrade").Find("FrameImage")
 			.Find("FillImage")
-			.localScale = new Vector3(num2, 1f, 1f);
+			.localScale = new Vector3(upgradeBarScale, 1f, 1f);
 		// For example, 400 HP gives 400 / 4 = 100. The bar reaches its 195 cap at 780 HP.
-		num = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().HP / 4f;
-		num = Mathf.Clamp(num, 0f, 195f);
-		transform.Find("HPBar").Find("FrameImage").Find("FillImage")
-			.localScale = new Vector3(num, 1f, 1f);
-		num2 = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getHPUpgradeAmount() / 4f;
-		num2 = Mathf.Clamp(num2, 0f, 97f);
-		transform.Find("HPBar").Find("Upgrade").Find("FrameImage")
+		barScale = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().HP / 4f;
+		barScale = Mathf.Clamp(barScale, 0f, 195f);
+		detailsPanel.Find("HPBar").Find("FrameImage").Find("FillImage")
+			.localScale = new Vector3(barScale, 1f, 1f);
+		upgradeBarScale = cars[carIndex].physicalCar.GetComponent<WheelDrive_HN>().getHPUpgradeAmount() / 4f;
+		upgradeBarScale = Mathf.Clamp(upgradeBarScale, 0f, 97f);
+		detailsPanel.Find("HPBar").Find("Upgrade").Find("FrameImage")
 			.Find("FillImage")
-			.localScale = new Vector3(num2, 1f, 1f);
+			.localScale = new Vector3(upgradeBarScale, 1f, 1f);
 	}
 
 	public void hideCarDetailsPanel()
@@ -1265,42 +1265,42 @@ public class CarHolderManager : MonoBehaviour
 
 	public void createAICar(int carIndex)
 	{
-		Transform transform = Object.Instantiate(cars[carIndex].physicalCar);
-		transform.tag = "AICar";
+		Transform aiCar = Object.Instantiate(cars[carIndex].physicalCar);
+		aiCar.tag = "AICar";
 		// Activated before its wheels are read, since a hidden template gives a hidden copy.
-		transform.gameObject.SetActive(value: true);
-		Transform child = transform.GetComponent<WheelDrive_HN>().transform.Find("WheelGroup").GetChild(0);
-		transform.GetComponent<WheelDrive_HN>().setWheels(CarSetupManager.ins.getCar(carIndex), child);
+		aiCar.gameObject.SetActive(value: true);
+		Transform child = aiCar.GetComponent<WheelDrive_HN>().transform.Find("WheelGroup").GetChild(0);
+		aiCar.GetComponent<WheelDrive_HN>().setWheels(CarSetupManager.ins.getCar(carIndex), child);
 		// Only the first child of "WheelGroup" is kept as the wheel set. The second child is
 		// destroyed on the clone.
-		Object.Destroy(transform.GetComponent<WheelDrive_HN>().transform.Find("WheelGroup").GetChild(1).gameObject);
+		Object.Destroy(aiCar.GetComponent<WheelDrive_HN>().transform.Find("WheelGroup").GetChild(1).gameObject);
 		// Each AI copy spawns 5 units along -X from the spawn point, with a random Z offset
 		// between -1 and 1, so several copies do not stack exactly.
-		transform.position = GameObject.Find("SpawnPoint").transform.position + new Vector3(-5f, 0f, Random.Range(-1f, 1f));
-		transform.rotation = GameObject.Find("SpawnPoint").transform.rotation;
+		aiCar.position = GameObject.Find("SpawnPoint").transform.position + new Vector3(-5f, 0f, Random.Range(-1f, 1f));
+		aiCar.rotation = GameObject.Find("SpawnPoint").transform.rotation;
 		Car car = new Car();
-		car.physicalCar = transform;
+		car.physicalCar = aiCar;
 		// The AI copy gets its own cloned SetupCar parented under CarSetupManager's "Cars", so
 		// later changes to it do not touch the player's SetupCar for the same index.
-		Transform transform2 = Object.Instantiate(CarSetupManager.ins.getCar(carIndex)).transform;
-		transform2.SetParent(CarSetupManager.ins.transform.Find("Cars"));
-		car.setupCar = transform2.GetComponent<SetupCar>();
+		Transform aiSetupCar = Object.Instantiate(CarSetupManager.ins.getCar(carIndex)).transform;
+		aiSetupCar.SetParent(CarSetupManager.ins.transform.Find("Cars"));
+		car.setupCar = aiSetupCar.GetComponent<SetupCar>();
 		CarSetupManager.ins.addAICar(car.setupCar);
 		car.isAI = true;
 		aiCars.Add(car);
 		// The clone is reparented under this manager's "Cars" after initCars has already run, so
 		// it never enters the cars array.
-		transform.SetParent(base.transform.Find("Cars"));
-		transform.GetComponent<WheelDrive_HN>().transform.Find("Cameras").gameObject.SetActive(value: false);
-		transform.GetComponent<WheelDrive_HN>().init();
-		transform.GetComponent<WheelDrive_HN>().isAI = true;
+		aiCar.SetParent(transform.Find("Cars"));
+		aiCar.GetComponent<WheelDrive_HN>().transform.Find("Cameras").gameObject.SetActive(value: false);
+		aiCar.GetComponent<WheelDrive_HN>().init();
+		aiCar.GetComponent<WheelDrive_HN>().isAI = true;
 		// carIndex picks the template's SetupCar; the copy fitted is aiCars' last entry.
 		setWheelsFromContainerAI(carIndex);
-		if (transform.GetComponent<WheelDrive_HN>().runEngineAtAwake)
+		if (aiCar.GetComponent<WheelDrive_HN>().runEngineAtAwake)
 		{
-			transform.GetComponent<WheelDrive_HN>().startEngine();
+			aiCar.GetComponent<WheelDrive_HN>().startEngine();
 		}
-		transform.GetComponent<WheelDrive_HN>().initSounds();
-		transform.GetComponent<WheelDrive_HN>().hideExhaustFlame();
+		aiCar.GetComponent<WheelDrive_HN>().initSounds();
+		aiCar.GetComponent<WheelDrive_HN>().hideExhaustFlame();
 	}
 }
