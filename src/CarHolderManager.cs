@@ -644,7 +644,7 @@ public class CarHolderManager : MonoBehaviour
 	{
 		hideNavigationButtons();
 		GarageManager.ins.getCanvas().Find("CustomizationNavigation").gameObject.SetActive(value: true);
-		if (CarSetupManager.ins.currentCustomizationOption == "CustomizationOptionRim")
+		if (CarSetupManager.ins.currentCustomizationOption == CarSetupManager.CUSTOMIZATIONOPTION_RIM)
 		{
 			updateCustomizationNavigationButtons(WheelContainer.ins.getWheelIndex(), WheelContainer.ins.getWheelCount() - 1);
 		}
@@ -657,7 +657,7 @@ public class CarHolderManager : MonoBehaviour
 
 	public void nextCustomizationItem()
 	{
-		if (CarSetupManager.ins.currentCustomizationOption == "CustomizationOptionRim")
+		if (CarSetupManager.ins.currentCustomizationOption == CarSetupManager.CUSTOMIZATIONOPTION_RIM)
 		{
 			nextWheelFromContainer();
 		}
@@ -665,7 +665,7 @@ public class CarHolderManager : MonoBehaviour
 
 	public void previousCustomizationItem()
 	{
-		if (CarSetupManager.ins.currentCustomizationOption == "CustomizationOptionRim")
+		if (CarSetupManager.ins.currentCustomizationOption == CarSetupManager.CUSTOMIZATIONOPTION_RIM)
 		{
 			previousWheelFromContainer();
 		}
@@ -768,7 +768,7 @@ public class CarHolderManager : MonoBehaviour
 	{
 		hideTuningPanel();
 		GarageManager.ins.getCanvas().Find("ScrollView").gameObject.SetActive(value: true);
-		if (CarSetupManager.ins.currentPaintOption == "PaintOptionCarBody")
+		if (CarSetupManager.ins.currentPaintOption == CarSetupManager.PAINTOPTION_CAR_BODY)
 		{
 			GarageCamera.ins.setCameraPosition(GameObject.Find("CameraPositions").transform.Find("DefaultPosition"));
 		}
@@ -779,21 +779,21 @@ public class CarHolderManager : MonoBehaviour
 		GarageManager.ins.getCanvas().Find("ScrollView").gameObject.SetActive(value: false);
 		// Closing while painting returns to the customize panel and throws away unsaved colour.
 		// The option is then cleared so a second close does not reset again.
-		if (CarSetupManager.ins.currentPaintOption != "PaintOptionNone")
+		if (CarSetupManager.ins.currentPaintOption != CarSetupManager.PAINTOPTION_NONE)
 		{
 			CustomizePanel.ins.showCustomizePanel();
 			CustomizePanel.ins.showPaintOptions();
 		}
 		GarageCamera.ins.setCameraPosition(GameObject.Find("CameraPositions").transform.Find("DefaultPosition"));
-		if (CarSetupManager.ins.currentPaintOption == "PaintOptionCarBody")
+		if (CarSetupManager.ins.currentPaintOption == CarSetupManager.PAINTOPTION_CAR_BODY)
 		{
 			CarSetupManager.ins.resetBodyColor();
 		}
-		else if (CarSetupManager.ins.currentPaintOption == "PaintOptionRim")
+		else if (CarSetupManager.ins.currentPaintOption == CarSetupManager.PAINTOPTION_RIM)
 		{
 			CarSetupManager.ins.resetRimColor();
 		}
-		CarSetupManager.ins.currentPaintOption = "PaintOptionNone";
+		CarSetupManager.ins.currentPaintOption = CarSetupManager.PAINTOPTION_NONE;
 	}
 
 	public void OnPurchaseCarButtonClicked()
@@ -866,7 +866,7 @@ public class CarHolderManager : MonoBehaviour
 		CarSetupManager.ins.unlockBodyPaint();
 		closePurchaseWindow();
 		CustomizePanel.ins.closeCustomizePanel();
-		CarSetupManager.ins.currentPaintOption = "PaintOptionCarBody";
+		CarSetupManager.ins.currentPaintOption = CarSetupManager.PAINTOPTION_CAR_BODY;
 		CarSetupManager.ins.showColorMenu();
 	}
 
@@ -894,7 +894,7 @@ public class CarHolderManager : MonoBehaviour
 		CarSetupManager.ins.unlockRimPaint();
 		closePurchaseWindow();
 		CustomizePanel.ins.closeCustomizePanel();
-		CarSetupManager.ins.currentPaintOption = "PaintOptionRim";
+		CarSetupManager.ins.currentPaintOption = CarSetupManager.PAINTOPTION_RIM;
 		CarSetupManager.ins.showColorMenu();
 		GarageCamera.ins.setCameraPosition(GameObject.Find("CameraPositions").transform.Find("RimPosition"));
 		hideTuningPanel();
@@ -924,7 +924,7 @@ public class CarHolderManager : MonoBehaviour
 		CarSetupManager.ins.unlockRimCustomization();
 		closePurchaseWindow();
 		CustomizePanel.ins.closeCustomizePanel();
-		CarSetupManager.ins.currentCustomizationOption = "CustomizationOptionRim";
+		CarSetupManager.ins.currentCustomizationOption = CarSetupManager.CUSTOMIZATIONOPTION_RIM;
 		CarSetupManager.ins.showRimCustomizationMenu();
 		showCustomizationNavigationButtons();
 		GarageCamera.ins.setCameraPosition(GameObject.Find("CameraPositions").transform.Find("RimPosition"));
@@ -1005,22 +1005,21 @@ public class CarHolderManager : MonoBehaviour
 
 	public void showPurchaseWindow()
 	{
-		string text = currentItemToPurchase;
 		// Dispatch on currentItemToPurchase. TORQUE, TOPSPEED and NONE match no branch, so for
 		// them no window opens.
-		if (!(text == PURCHASE_ITEM_CAR_BODY))
+		if (!(currentItemToPurchase == PURCHASE_ITEM_CAR_BODY))
 		{
-			if (!(text == PURCHASE_ITEM_UPGRADE_ENGINE))
+			if (!(currentItemToPurchase == PURCHASE_ITEM_UPGRADE_ENGINE))
 			{
-				if (!(text == PURCHASE_ITEM_UPGRADE_ACCELERATION))
+				if (!(currentItemToPurchase == PURCHASE_ITEM_UPGRADE_ACCELERATION))
 				{
-					if (!(text == PURCHASE_ITEM_UPGRADE_BRAKES))
+					if (!(currentItemToPurchase == PURCHASE_ITEM_UPGRADE_BRAKES))
 					{
-						if (!(text == UNLOCK_ITEM_BODY_PAINT))
+						if (!(currentItemToPurchase == UNLOCK_ITEM_BODY_PAINT))
 						{
-							if (!(text == UNLOCK_ITEM_RIM_PAINT))
+							if (!(currentItemToPurchase == UNLOCK_ITEM_RIM_PAINT))
 							{
-								if (text == UNLOCK_ITEM_RIM_CUSTOMIZATION)
+								if (currentItemToPurchase == UNLOCK_ITEM_RIM_CUSTOMIZATION)
 								{
 									showRimCustomizationUnlockWindow();
 								}
@@ -1068,20 +1067,19 @@ public class CarHolderManager : MonoBehaviour
 	/// </summary>
 	public void purchaseItem()
 	{
-		string text = currentItemToPurchase;
-		if (!(text == PURCHASE_ITEM_CAR_BODY))
+		if (!(currentItemToPurchase == PURCHASE_ITEM_CAR_BODY))
 		{
-			if (!(text == PURCHASE_ITEM_UPGRADE_ENGINE))
+			if (!(currentItemToPurchase == PURCHASE_ITEM_UPGRADE_ENGINE))
 			{
-				if (!(text == PURCHASE_ITEM_UPGRADE_ACCELERATION))
+				if (!(currentItemToPurchase == PURCHASE_ITEM_UPGRADE_ACCELERATION))
 				{
-					if (!(text == PURCHASE_ITEM_UPGRADE_BRAKES))
+					if (!(currentItemToPurchase == PURCHASE_ITEM_UPGRADE_BRAKES))
 					{
-						if (!(text == UNLOCK_ITEM_BODY_PAINT))
+						if (!(currentItemToPurchase == UNLOCK_ITEM_BODY_PAINT))
 						{
-							if (!(text == UNLOCK_ITEM_RIM_PAINT))
+							if (!(currentItemToPurchase == UNLOCK_ITEM_RIM_PAINT))
 							{
-								if (text == UNLOCK_ITEM_RIM_CUSTOMIZATION)
+								if (currentItemToPurchase == UNLOCK_ITEM_RIM_CUSTOMIZATION)
 								{
 									unlockRimCustomization();
 								}
@@ -1121,7 +1119,7 @@ public class CarHolderManager : MonoBehaviour
 	{
 		if (CarSetupManager.ins.bodyPaintUnlocked())
 		{
-			CarSetupManager.ins.currentPaintOption = "PaintOptionCarBody";
+			CarSetupManager.ins.currentPaintOption = CarSetupManager.PAINTOPTION_CAR_BODY;
 			CarSetupManager.ins.showColorMenu();
 			CustomizePanel.ins.closeCustomizePanel();
 		}
@@ -1136,7 +1134,7 @@ public class CarHolderManager : MonoBehaviour
 	{
 		if (CarSetupManager.ins.rimPaintUnlocked())
 		{
-			CarSetupManager.ins.currentPaintOption = "PaintOptionRim";
+			CarSetupManager.ins.currentPaintOption = CarSetupManager.PAINTOPTION_RIM;
 			CarSetupManager.ins.showColorMenu();
 			CustomizePanel.ins.closeCustomizePanel();
 			GarageCamera.ins.setCameraPosition(GameObject.Find("CameraPositions").transform.Find("RimPosition"));
@@ -1168,7 +1166,7 @@ public class CarHolderManager : MonoBehaviour
 	public void saveCustomization()
 	{
 		SetupCar car = CarSetupManager.ins.getCar(getCarIndex());
-		if (CarSetupManager.ins.currentCustomizationOption == "CustomizationOptionRim")
+		if (CarSetupManager.ins.currentCustomizationOption == CarSetupManager.CUSTOMIZATIONOPTION_RIM)
 		{
 			// Commits the previewed rim and colour together. The colour comes from previewColor,
 			// which this class never sets.
@@ -1185,7 +1183,7 @@ public class CarHolderManager : MonoBehaviour
 	public void cancelCustomization()
 	{
 		CarSetupManager.ins.getCar(getCarIndex());
-		if (CarSetupManager.ins.currentCustomizationOption == "CustomizationOptionRim")
+		if (CarSetupManager.ins.currentCustomizationOption == CarSetupManager.CUSTOMIZATIONOPTION_RIM)
 		{
 			CarSetupManager.ins.resetRimColor();
 			setWheelsFromContainer();
