@@ -662,10 +662,9 @@ public class WheelDrive_HN : MonoBehaviour
     void setBrakeLightEmission(float value)
     {
         Material[] materials = activeCar.brakeLightsPrefabs[activeCar.brakeLightsIndex].GetComponent<Renderer>().materials;
-        float intensity = value;
 
         // Turn on emission color
-        Color emissionColor = Color.red * Mathf.LinearToGammaSpace(intensity);
+        Color emissionColor = Color.red * Mathf.LinearToGammaSpace(value);
         materials[activeCar.brakeLightsMaterialIndex].SetColor("_EmissionColor", emissionColor);
         activeCar.brakeLightsPrefabs[activeCar.brakeLightsIndex].GetComponent<Renderer>().materials = materials;
     }
@@ -840,8 +839,6 @@ public class WheelDrive_HN : MonoBehaviour
             return;
         }
 
-        float value = inputValue;
-
         if (currentSpeed > 50)
         {
             resetRearSuspensionSmooth();
@@ -849,12 +846,12 @@ public class WheelDrive_HN : MonoBehaviour
         }
 
         JointSpring rearSpring = m_Wheels[2].suspensionSpring;
-        rearSpring.targetPosition = realRearSuspensionTargetPosition + value * 0.05f;
+        rearSpring.targetPosition = realRearSuspensionTargetPosition + inputValue * 0.05f;
         m_Wheels[2].suspensionSpring = rearSpring;
         m_Wheels[3].suspensionSpring = rearSpring;
 
         JointSpring frontSpring = m_Wheels[0].suspensionSpring;
-        frontSpring.targetPosition = realFrontSuspensionTargetPosition - value * 0.03f;
+        frontSpring.targetPosition = realFrontSuspensionTargetPosition - inputValue * 0.03f;
 
         m_Wheels[0].suspensionSpring = frontSpring;
         m_Wheels[1].suspensionSpring = frontSpring;
@@ -1003,7 +1000,7 @@ public class WheelDrive_HN : MonoBehaviour
 
         // This runs once per wheel per frame while braking, so with four wheels it compounds four
         // times a frame.
-        float dragForce = 1.0f - (0.001f + ((float)activeCar.brakeUpgradeLevel * 0.0003f));
+        float dragForce = 1.0f - (0.001f + (activeCar.brakeUpgradeLevel * 0.0003f));
 
         GetComponent<Rigidbody>().velocity = new Vector3(GetComponent<Rigidbody>().velocity.x * dragForce, GetComponent<Rigidbody>().velocity.y, GetComponent<Rigidbody>().velocity.z * dragForce);
     }
@@ -1364,7 +1361,7 @@ public class WheelDrive_HN : MonoBehaviour
             // raw = 800 + 7000 - 175 * 20 = 4300.
             float gearLimiter = (getGearSpeed(currentGear + 1) - getGearSpeed(currentGear));
             float gearIn = (getGearSpeed(currentGear + 1) - currentSpeedF);
-            float gearRatio = ((float)maxEngineRPM / gearLimiter);
+            float gearRatio = (maxEngineRPM / gearLimiter);
 
             rawEngineRPM = (currentSpeedF * 10f + ((maxEngineRPM) - (gearRatio * gearIn)));
             rawEngineRPM = Mathf.Clamp(rawEngineRPM, 0f, maxEngineRPM);
@@ -1402,8 +1399,7 @@ public class WheelDrive_HN : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the center of mass each frame from drive type alone; the wheel positions read here are
-    /// not used.
+    /// Sets the center of mass each frame from drive type alone.
     /// </summary>
     void setCOM()
     {
@@ -1411,9 +1407,6 @@ public class WheelDrive_HN : MonoBehaviour
         {
             return;
         }
-
-        var frontWheels = m_Wheels[0].transform.localPosition;
-        var rearWheels = m_Wheels[2].transform.localPosition;
 
         // by default the center of mass should be in the middle
         float startPos = 0.5f;
@@ -1924,7 +1917,7 @@ public class WheelDrive_HN : MonoBehaviour
         }
 
         if (!changingGear)
-        { // Don't change gears rapidly, if the game is already sifting gears!
+        { // Don't change gears rapidly, if the game is already shifting gears!
             // Shifts up 10 km/h before the next gear's top with gas held. Off gas it shifts down
             // 20 km/h under the current gear's top, and it drops to neutral at a standstill.
             var shiftSpeed = getGearSpeed(currentGear + 1) - 10;
@@ -2044,7 +2037,7 @@ public class WheelDrive_HN : MonoBehaviour
             return;
         }
 
-        // do not show flame when there is no accelaration
+        // do not show flame when there is no acceleration
         if (currentGear < 1 || gasInput <= 0f) return;
 
         // do not show any flames when changing gear from up to down
@@ -2126,7 +2119,6 @@ public class WheelDrive_HN : MonoBehaviour
         // We use this so we won't bounce on an obstacle that resides on a different layer
         LayerMask layerMask = ~(1 << LayerMask.NameToLayer("Car"));
         Transform carTransform = GetComponent<Rigidbody>().transform;
-        Rigidbody rb = GetComponent<Rigidbody>();
 
         // calculate the length of ray when the speed changes
         float dist = 1.5f + currentSpeedF * 0.015f;
@@ -2177,24 +2169,24 @@ public class WheelDrive_HN : MonoBehaviour
         // 1333 km/h, so in practice it stays near 3.
         dist = 3f + currentSpeedF * 0.0015f;
         dist = Mathf.Clamp(dist, 3f, 5f);
-        var dir2 = (transform.forward - transform.right).normalized;
+        var leftDiagonal = (transform.forward - transform.right).normalized;
         pos = transform.position + new Vector3(0f, 0.1f, 0f) + transform.forward * 0.8f;
 
-        Debug.DrawRay(pos, dir2 * dist, Color.green);
+        Debug.DrawRay(pos, leftDiagonal * dist, Color.green);
 
-        if (steeringInput != 0 && Physics.Raycast(pos, dir2, out hit, dist, layerMask.value))
+        if (steeringInput != 0 && Physics.Raycast(pos, leftDiagonal, out hit, dist, layerMask.value))
         {
             transform.eulerAngles = new Vector3(transform.eulerAngles.x, Mathf.Lerp(transform.eulerAngles.y, transform.eulerAngles.y + Math.Abs(dist - hit.distance) * 0.1f, Time.deltaTime * 30f), transform.eulerAngles.z);
         }
 
         dist = 3f + currentSpeedF * 0.0015f;
         dist = Mathf.Clamp(dist, 3f, 5f);
-        var dir3 = (transform.forward - (transform.right * -1)).normalized;
+        var rightDiagonal = (transform.forward - (transform.right * -1)).normalized;
         pos = transform.position + new Vector3(0f, 0.1f, 0f) + transform.forward * 0.8f;
 
-        Debug.DrawRay(pos, dir3 * dist, Color.green);
+        Debug.DrawRay(pos, rightDiagonal * dist, Color.green);
 
-        if (steeringInput != 0 && Physics.Raycast(pos, dir3, out hit, dist, layerMask.value))
+        if (steeringInput != 0 && Physics.Raycast(pos, rightDiagonal, out hit, dist, layerMask.value))
         {
             transform.eulerAngles = new Vector3(transform.eulerAngles.x, Mathf.Lerp(transform.eulerAngles.y, transform.eulerAngles.y - Math.Abs(dist - hit.distance) * 0.1f, Time.deltaTime * 30f), transform.eulerAngles.z);
         }
@@ -2222,20 +2214,20 @@ public class WheelDrive_HN : MonoBehaviour
             return;
         }
 
-        bool notance = false;
+        bool skidding = false;
 
         // Calculate if we are skidding at any wheel
         for (int i = 0; i < m_WheelControllers.Length; i++)
         {
             if (m_WheelControllers[i].totalSlip > 0.01f)
-            { // car is in notance
+            { // car is skidding
 
-                notance = true;
+                skidding = true;
                 break;
             }
         }
 
-        if (notance)
+        if (skidding)
         {
             bTraction = true;
             Vector3 vel = GetComponent<Rigidbody>().velocity.normalized;
@@ -2316,13 +2308,13 @@ public class WheelDrive_HN : MonoBehaviour
                 collectible.transform.GetComponent<Rigidbody>().isKinematic = false;
                 Vector3 collisionDir = collectible.transform.position - transform.position;
 
-                float multip = currentSpeed * 0.05f;
+                float launchImpulse = currentSpeed * 0.05f;
                 // Launch impulse = speed * 0.05, clamped to 2..12, so it is the minimum 2 below 40
                 // km/h and caps at 240 km/h.
-                multip = Mathf.Clamp(multip, 2f, 12f);
+                launchImpulse = Mathf.Clamp(launchImpulse, 2f, 12f);
 
-                collectible.transform.GetComponent<Rigidbody>().AddForce(collectible.transform.up * multip, ForceMode.Impulse);
-                collectible.transform.GetComponent<Rigidbody>().AddForceAtPosition(collisionDir * multip, collision.GetContact(0).point, ForceMode.Impulse);
+                collectible.transform.GetComponent<Rigidbody>().AddForce(collectible.transform.up * launchImpulse, ForceMode.Impulse);
+                collectible.transform.GetComponent<Rigidbody>().AddForceAtPosition(collisionDir * launchImpulse, collision.GetContact(0).point, ForceMode.Impulse);
                 ParticleManager.ins.showParticleAtPosition(ParticleManager.ins.bloodParticle, collision.transform.position + transform.forward * 15f, Vector3.one);
                 ParticleManager.ins.showParticleAtPosition(ParticleManager.ins.bloodParticle, collision.transform.position + transform.forward * 7f, Vector3.one);
                 collectible.transform.GetComponent<ZombieController>().die();
