@@ -4,21 +4,21 @@ using UnityEngine;
 public class CFX_AutoStopLoopedEffect : MonoBehaviour
 {
     public float effectDuration = 2.5f;
-    float d;
+    float timeLeft;
 
     void OnEnable()
     {
         // The countdown restarts each time the object is enabled.
-        d = effectDuration;
+        timeLeft = effectDuration;
     }
 
     void Update()
     {
-        // Once d passes zero the check skips, so Stop is called only once.
-        if (d > 0)
+        // Once timeLeft passes zero the check skips, so Stop is called only once.
+        if (timeLeft > 0)
         {
-         d -= Time.deltaTime;
-         if (d <= 0)
+         timeLeft -= Time.deltaTime;
+         if (timeLeft <= 0)
          {
              GetComponent<ParticleSystem>().Stop(true);
              var demo = gameObject.GetComponent<CFX_Demo_Translate>();

@@ -112,8 +112,7 @@ public class CollectibleManager : MonoBehaviour
             {
                 randX = Random.Range(-7.0f, 7.0f);
                 collectible = Instantiate(collectiblePrefabs[index], wheelDrive.transform.position + spawnPoint.transform.forward * (150f + i * 10), Quaternion.identity);
-                float ranE = Random.Range(0, 360f);
-                collectible.eulerAngles = new Vector3(0, ranE, 0);
+                collectible.eulerAngles = new Vector3(0, Random.Range(0, 360f), 0);
                 collectible.position = new Vector3(spawnPoint.position.x + randX, wheelDrive.transform.position.y + 0.1f, collectible.position.z);
                 Destroy(collectible.gameObject, 30f);
                 yield return new WaitForSeconds(0.05f);

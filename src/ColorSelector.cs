@@ -28,19 +28,19 @@ public class ColorSelector : MonoBehaviour
     {
         if (colorButtonsInitialized) { return; } // Initialize only once
 
-        int yLimit = 30;
+        int sampleStep = 30;
         int i = 0;
 
         Color c = Color.white;
 
         // Samples every 30th pixel of row 2 starting at column 1; a sample equal to the previous
         // one is skipped, except near the left edge where white may repeat.
-        for (int x = 1; x < colorChart.width; x += yLimit)
+        for (int x = 1; x < colorChart.width; x += sampleStep)
         {
             Color matchedPixel = colorChart.GetPixel(x, 2);
-            if (matchedPixel == c && x > yLimit) { continue; }
+            if (matchedPixel == c && x > sampleStep) { continue; }
             c = matchedPixel;
-            Transform t = Instantiate(colorButtonPrefab) as Transform;
+            Transform t = Instantiate(colorButtonPrefab);
             t.GetComponent<Image>().color = matchedPixel;
             t.SetParent(CarHolderManager.ins.getScrollViewContent());
             t.localScale = Vector3.one;

@@ -24,7 +24,6 @@ public class FPSCounter : MonoBehaviour
 
 
         deltaTime += (Time.unscaledDeltaTime - deltaTime) * 0.1f;
-        float msec = deltaTime * 1000.0f;
         float fps = 1.0f / deltaTime;
         string text = string.Format("{0:0.} fps", fps);
         transform.GetComponent<Text>().text = text;

@@ -70,11 +70,11 @@ public class LevelManager : MonoBehaviour
         levelsPanel.gameObject.SetActive(false);
     }
 
-    public void loadLevelGroup(LevelContainer lc)
+    public void loadLevelGroup(LevelContainer levelContainer)
     {
         SoundManager.ins.playButtonClickSound();
 
-        currentLevelContainer = lc;
+        currentLevelContainer = levelContainer;
 
 
 

@@ -38,7 +38,7 @@ public class SetupCar : MonoBehaviour
     public float previousBodyColorGloss, previousBodyColorMetallic;
     public int bodyIndex, interiorIndex;
 
-    //rim abbearance
+    //rim appearance
     public int previousRimIndex, rimIndex, previewRimIndex;
     public Color previewColor, rimColor, previousRimColor;
     public float rimColorGloss, rimColorMetallic;
@@ -244,8 +244,7 @@ public class SetupCar : MonoBehaviour
         }
         else
         {
-            Color c = bodyPrefabs[bodyIndex].GetComponent<Renderer>().materials[bodyMaterialIndex].GetColor("_Color");
-            bodyColor = c;
+            bodyColor = bodyPrefabs[bodyIndex].GetComponent<Renderer>().materials[bodyMaterialIndex].GetColor("_Color");
             saveBodyColor();
         }
 

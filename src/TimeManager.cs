@@ -215,9 +215,7 @@ public class TimeManager : MonoBehaviour
         var milliseconds = (intPart * 1000) + ((fractPart * 1000) / 0x100000000L);
 
         // NTP counts from 1 January 1900, so the millisecond total is added to that date.
-        var networkDateTime = (new DateTime(1900, 1, 1)).AddMilliseconds((long)milliseconds);
-
-        networkTime = networkDateTime;
+        networkTime = (new DateTime(1900, 1, 1)).AddMilliseconds((long)milliseconds);
 
         socket = null;
         yield return null;
