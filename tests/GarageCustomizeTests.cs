@@ -2,14 +2,14 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The garage's paint, rim and tuning jobs G6-G13, from TuningPanel/CustomizeButton.</summary>
+/// <summary>The garage's paint, rim and tuning panels, from TuningPanel/CustomizeButton.</summary>
 public partial class GarageTests
 {
     const string Panel = "CanvasGroup/Canvas/CustomizePanel/";
     const string Wheels = "CarHolderManager/Cars/Hatchback/WheelGroup/Rim_Classic/";
 
     [Fact]
-    public void G6_BodyPaint_UnlockSwatchesGlossSaveAndCloseRestores()
+    public void BodyPaint_UnlockSwatchesGlossSaveAndCloseRestores()
     {
         const string Body = Cars + "Hatchback/Body";
         using (var play = new Play("Garage", "Coins=600"))
@@ -35,8 +35,7 @@ public partial class GarageTests
             play.Run("click BodyPaintButton", "click ColorButton 5", "click CloseColorMenuButton");
             Assert.Equal("RGBA(1.000, 0.500, 0.000, 1.000)", Mat(play, Body).GetColor("_Color").ToString());
 
-            // Issue 14, find 4: closing the menu on an owned car loaded with its saved colour
-            // painted it transparent black.
+            // Closing the menu on an owned car loaded with its saved colour keeps that colour.
             PlayerPrefs.SetInt("Coupe_Purchased", 1);
             play.Load("Garage");
             play.Run("click CustomizeButton", "click PaintButton", "click BodyPaintButton", "click NextCarButton", "click CloseColorMenuButton");
@@ -46,7 +45,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G7_RimPaint_UnlockPaintsEveryRimFromRimViewAndSaves()
+    public void RimPaint_UnlockPaintsEveryRimFromRimViewAndSaves()
     {
         using (var play = new Play("Garage", "Coins=300"))
         {
@@ -66,7 +65,7 @@ public partial class GarageTests
             Assert.Equal(0.1f, PlayerPrefs.GetFloat("Hatchback_RimColorR_0"), 3);
             Assert.Equal(0.6f, PlayerPrefs.GetFloat("Hatchback_RimColorG_0"), 3);
 
-            // Issue 14, find 5: the same for the rims of an owned car loaded with its saved rim.
+            // The same for the rims of an owned car loaded with its saved rim.
             PlayerPrefs.SetInt("Coupe_Purchased", 1);
             play.Load("Garage");
             string coupeRim = Cars + "Coupe/WheelGroup/Rim_Sport/WheelFL/Rim";
@@ -78,7 +77,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G8_RimCustomization_UnlockStepsRimSetsWithArrowsSaveAndCancel()
+    public void RimCustomization_UnlockStepsRimSetsWithArrowsSaveAndCancel()
     {
         const string Nav = C + "CustomizationNavigation/";
         using (var play = new Play("Garage", "Coins=600"))
@@ -108,7 +107,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G9_RideHeightAndStiffness_OpenSavedChangeCarCancelAndSave()
+    public void RideHeightAndStiffness_OpenSavedChangeCarCancelAndSave()
     {
         const string Bg = Panel + "RideHeightPanel/BgImage/";
         using (var play = new Play("Garage"))
@@ -135,7 +134,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G10_TireWidthAndPosition_ZoomCameraChangeWheelsCancelAndSave()
+    public void TireWidthAndPosition_ZoomCameraChangeWheelsCancelAndSave()
     {
         using (var play = new Play("Garage"))
         {
@@ -158,7 +157,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G11_WheelSize_ChangesWheelsCancelAndSave()
+    public void WheelSize_ChangesWheelsCancelAndSave()
     {
         using (var play = new Play("Garage"))
         {
@@ -174,7 +173,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G12_DriveTypeAndSteering_OpenSavedAndApplyOnSave()
+    public void DriveTypeAndSteering_OpenSavedAndApplyOnSave()
     {
         const string Bg = Panel + "DriveTypePanel/BgImage/";
         using (var play = new Play("Garage"))
@@ -200,7 +199,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G13_GlassOpacity_PreviewCancelAndSave()
+    public void GlassOpacity_PreviewCancelAndSave()
     {
         using (var play = new Play("Garage"))
         {

@@ -3,8 +3,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The garage jobs G1-G19 of JOBS.md (G15, the coin shop, has its own tests), driven from the
-/// "Garage" scene with the host's commands. Customization jobs (G6-G13) are in GarageCustomizeTests.cs.
+/// The garage, driven from the "Garage" scene with the host's commands. The coin shop has its own
+/// tests (ShopTests.cs), and the customization panels are in GarageCustomizeTests.cs.
 /// </summary>
 public partial class GarageTests
 {
@@ -16,7 +16,7 @@ public partial class GarageTests
     static void Near(Vector3 expected, Vector3 actual) { Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual); }
 
     [Fact]
-    public void G1_OpenGarage_ShowsSavedCoinsSelectedCarDetailsAndArrows()
+    public void OpenGarage_ShowsSavedCoinsSelectedCarDetailsAndArrows()
     {
         using (var play = new Play("Garage", "Coins=750", "Coupe_Purchased=1", "SelectedCarIndex=1"))
         {
@@ -38,7 +38,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G2_BrowseOwnedCars_StepsOverUnownedCarsAndSavesTheIndex()
+    public void BrowseOwnedCars_StepsOverUnownedCarsAndSavesTheIndex()
     {
         using (var play = new Play("Garage", "Supercar_Purchased=1"))
         {
@@ -55,7 +55,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G3_BrowseCarsForSale_ShowsPriceOrNothingToBuyMessage()
+    public void BrowseCarsForSale_ShowsPriceOrNothingToBuyMessage()
     {
         using (var play = new Play("Garage"))
         {
@@ -83,7 +83,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G4_BuyCar_SpendsCoinsSavesPurchaseAndShowsItOwned()
+    public void BuyCar_SpendsCoinsSavesPurchaseAndShowsItOwned()
     {
         using (var play = new Play("Garage", "Coins=2000"))
         {
@@ -102,7 +102,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G5_Upgrades_ConfirmSpendRaiseLevelAndRefreshPanel()
+    public void Upgrades_ConfirmSpendRaiseLevelAndRefreshPanel()
     {
         using (var play = new Play("Garage", "Coins=5000"))
         {
@@ -123,8 +123,7 @@ public partial class GarageTests
         }
     }
 
-    // Issue 7, mend 1: the engine button checked torqueUpgradeLevel, so the engine went past level 3.
-    // Issue 14, find 1: a saved top speed level was read and then dropped.
+    // The engine button checks the engine's own level, and a saved top speed level is kept.
     [Fact]
     public void EngineUpgrade_StopsAtLevel3WithCompletedMessage()
     {
@@ -144,7 +143,7 @@ public partial class GarageTests
         }
     }
 
-    // Issue 7, mend 3: the default tire positions were saved under the SetupCar object's name.
+    // The default tire positions are saved under the car's carName.
     [Fact]
     public void DefaultTirePositions_AreSavedUnderCarNameAndReadBackOnNextLoad()
     {
@@ -166,7 +165,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G14_Settings_OpenWithSavedValuesSaveHandsThemOnCloseDropsEdits()
+    public void Settings_OpenWithSavedValuesSaveHandsThemOnCloseDropsEdits()
     {
         const string Bg = C + "SettingsPanel/MainMenu/BgImage/";
         using (var play = new Play("Garage", "ControlType=1", "ControlSensitivity=1.5", "DriveMode=6.0"))
@@ -195,7 +194,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G16_MessageBoxAndConfirmationDialog_ShowTextAndClose()
+    public void MessageBoxAndConfirmationDialog_ShowTextAndClose()
     {
         using (var play = new Play("Garage", "Hatchback_BrakeUpgradeLevel=3"))
         {
@@ -215,7 +214,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G17_SoundEffects_OnOffSavedAndOnlyPlayedWhenOn()
+    public void SoundEffects_OnOffSavedAndOnlyPlayedWhenOn()
     {
         using (var play = new Play("Garage"))
         {
@@ -234,7 +233,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G18_GarageCamera_RotateButtonTogglesTurningAndRimViewReturnsToDefault()
+    public void GarageCamera_RotateButtonTogglesTurningAndRimViewReturnsToDefault()
     {
         using (var play = new Play("Garage", "Hatchback_RimCustomizationUnlocked=1"))
         {
@@ -255,7 +254,7 @@ public partial class GarageTests
     }
 
     [Fact]
-    public void G19_LeaveGarage_TestTrackTrackMenuAndUnknownGameScreen()
+    public void LeaveGarage_TestTrackTrackMenuAndUnknownGameScreen()
     {
         using (var play = new Play("Garage"))
         {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Monetization;
 using Xunit;
 
-/// <summary>The race jobs R1-R9 of JOBS.md, driven in "Level1" with the host's commands.</summary>
+/// <summary>The race, driven in "Level1" with the host's commands.</summary>
 public class RaceTests
 {
     const string Car = "CarHolderManager/Cars/";
@@ -35,7 +35,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R1_TestTrackStartsTheRaceWithTheSelectedCar()
+    public void TestTrackStartsTheRaceWithTheSelectedCar()
     {
         using (var play = new Play("Garage", "SelectedCarIndex=1", "Coupe_Purchased=1"))
         {
@@ -60,7 +60,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R2_ControlsGiveTorqueSteeringGearsDialsBrakesAndReverse()
+    public void ControlsGiveTorqueSteeringGearsDialsBrakesAndReverse()
     {
         using (var play = new Play("Level1", "ControlType=1", "Hatchback_EngineUpgradeLevel=2"))
         {
@@ -108,7 +108,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R3_ThirdAcceptedTileZoneEntryMovesTheFirstTileAhead()
+    public void ThirdAcceptedTileZoneEntryMovesTheFirstTileAhead()
     {
         using (var play = new Play("Level1"))
         {
@@ -121,7 +121,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R4_CoinsPayAndBoostAndZombiesPayOnceThenGo()
+    public void CoinsPayAndBoostAndZombiesPayOnceThenGo()
     {
         using (var play = new Play("Level1"))
         {
@@ -155,7 +155,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R5_ObstacleCrashFailsTheLevelAndSavesTheCoins()
+    public void ObstacleCrashFailsTheLevelAndSavesTheCoins()
     {
         using (var play = new Play("Level1", "Coins=600"))
         {
@@ -179,7 +179,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R6_EndWindowRestartsGoesBackAndRatesOnStorePlatforms()
+    public void EndWindowRestartsGoesBackAndRatesOnStorePlatforms()
     {
         using (var play = new Play("Level1", "Coins=600"))
         {
@@ -199,7 +199,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R7_AICarIsACopyBesideTheSpawnPointDrivenByAICar()
+    public void AICarIsACopyBesideTheSpawnPointDrivenByAICar()
     {
         using (var play = new Play("Level1"))
         {
@@ -223,7 +223,7 @@ public class RaceTests
         }
     }
 
-    /// <summary>Issue 7, mend 2: each AI copy is fitted and painted itself, whatever the order of spawns.</summary>
+    /// <summary>Each AI copy is fitted and painted itself, whatever the order of spawns.</summary>
     [Fact]
     public void AICarsSpawnedInAnyOrderGetTheirOwnWheelsAndRimColour()
     {
@@ -239,9 +239,9 @@ public class RaceTests
         }
     }
 
-    /// <summary>Issue 7, mend 5: the curvature eases step by step until it reaches the new value.</summary>
+    /// <summary>The curvature eases step by step until it reaches the new value.</summary>
     [Fact]
-    public void R8_HorizonCurvatureEasesToItsNewValue()
+    public void HorizonCurvatureEasesToItsNewValue()
     {
         using (var play = new Play("Level1"))
         {
@@ -261,7 +261,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void R9_FpsShadowAndEffectsStopping()
+    public void FpsShadowAndEffectsStopping()
     {
         using (var play = new Play("Level1"))
         {

@@ -21,7 +21,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void G15_CoinShopOpensWhenCoinsAreShortListsFiveProductsAndTheStoreDeclines()
+    public void CoinShopOpensWhenCoinsAreShortListsFiveProductsAndTheStoreDeclines()
     {
         using (var play = Garage("Coins=100"))
         {

@@ -9,7 +9,7 @@ public class TrackMenuTests
     const string GameScreenError = "Error: Scene 'GameScreen' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.";
 
     [Fact]
-    public void T1_LevelGroupListsItsLevelsAndALevelButtonLoadsItsRace()
+    public void LevelGroupListsItsLevelsAndALevelButtonLoadsItsRace()
     {
         using (var play = new Play("TrackMenu", "LevelPlayedBefore_Level1=1", "LevelPlayedBefore_Level2=1"))
         {
@@ -52,7 +52,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void T2_PaidGroupShortOfCoinsTellsHowManyMoreAndPayingSpendsNothing()
+    public void PaidGroupShortOfCoinsTellsHowManyMoreAndPayingSpendsNothing()
     {
         using (var play = new Play("TrackMenu", "LevelUnlocked_16=1", "Coins=3000"))
         {
@@ -70,7 +70,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void Mend4_PaidGroupIsBoughtWithTheCoinsSavedUnderCoins()
+    public void PaidGroupIsBoughtWithTheCoinsSavedUnderCoins()
     {
         using (var play = new Play("TrackMenu", "LevelUnlocked_16=1", "Coins=6000"))
         {
@@ -92,7 +92,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void T3_SavedStartLevelOpensItsGroupOnceAndTrackManagerLoadsALevel()
+    public void SavedStartLevelOpensItsGroupOnceAndTrackManagerLoadsALevel()
     {
         using (var play = new Play("TrackMenu", "LevelUnlocked_16=1", "ShowCoinPayPanel=16"))
         {
@@ -128,7 +128,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void T4_FirstRunSchedulesTheNextLifeAndGrantsNoneAndLeavingSavesBothTimes()
+    public void FirstRunSchedulesTheNextLifeAndGrantsNoneAndLeavingSavesBothTimes()
     {
         using (var play = new Play("TrackMenu"))
         {
@@ -146,9 +146,9 @@ public class TrackMenuTests
         }
     }
 
-    // Issue 14, find 2: the first session kept treating every check as a first run.
+    // Only the first check of a first session is a first run.
     [Fact]
-    public void T4_FirstSessionGrantsTheLivesThatComeDueWhileItLasts()
+    public void FirstSessionGrantsTheLivesThatComeDueWhileItLasts()
     {
         using (var play = new Play("TrackMenu"))
         {
@@ -161,7 +161,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void T4_AFirstVisitThatDoesNotCheckForLivesLeavesTheNextVisitAFirstRun()
+    public void AFirstVisitThatDoesNotCheckForLivesLeavesTheNextVisitAFirstRun()
     {
         using (var play = new Play("TrackMenu"))
         {
@@ -173,7 +173,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void T4_LaterRunGrantsTheLivesEarnedSinceAndCountsDownTheRestOfTheInterval()
+    public void LaterRunGrantsTheLivesEarnedSinceAndCountsDownTheRestOfTheInterval()
     {
         DateTime now = DateTime.Now;
         string[] prefs = Stamp("NewLifeTime", now.AddMinutes(-65)).Concat(Stamp("LeaveTime", now.AddHours(-2))).ToArray();
@@ -188,7 +188,7 @@ public class TrackMenuTests
     }
 
     [Fact]
-    public void T5_SpriteScrollerCarRotateAndGarageCameraMoveWhatTheyAreOn()
+    public void SpriteScrollerCarRotateAndGarageCameraMoveWhatTheyAreOn()
     {
         using (var play = new Play("TrackMenu"))
         {
