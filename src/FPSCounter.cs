@@ -25,8 +25,7 @@ public class FPSCounter : MonoBehaviour
 
         deltaTime += (Time.unscaledDeltaTime - deltaTime) * 0.1f;
         float fps = 1.0f / deltaTime;
-        string text = string.Format("{0:0.} fps", fps);
-        transform.GetComponent<Text>().text = text;
+        transform.GetComponent<Text>().text = string.Format("{0:0.} fps", fps);
 
     }
 }

@@ -334,17 +334,16 @@ public class SetupCar : MonoBehaviour
     /// </summary>
     public void resetBodyColor()
     {
-        Color c = previousBodyColor;
 
         Renderer renderer = bodyPrefabs[bodyIndex].GetComponent<Renderer>();
-        renderer.materials[bodyMaterialIndex].SetColor("_Color", c);
+        renderer.materials[bodyMaterialIndex].SetColor("_Color", previousBodyColor);
         // _GlossMapScale and _Glossiness both receive the gloss value, so the body looks the same
         // whichever one the shader reads.
         renderer.materials[bodyMaterialIndex].SetFloat("_GlossMapScale", this.previousBodyColorGloss);
         renderer.materials[bodyMaterialIndex].SetFloat("_Glossiness", this.previousBodyColorGloss);
         renderer.materials[bodyMaterialIndex].SetFloat("_Metallic", this.previousBodyColorMetallic);
 
-        bodyColor = c;
+        bodyColor = previousBodyColor;
         bodyColorGloss = previousBodyColorGloss;
         bodyColorMetallic = previousBodyColorMetallic;
 
@@ -474,14 +473,13 @@ public class SetupCar : MonoBehaviour
     /// </summary>
     public void resetRimColor()
     {
-        Color c = previousRimColor;
 
 
         CarPart carPart = CarHolderManager.ins.getCar(index).GetComponent<WheelDrive_HN>().getWheelsParent().GetComponent<CarPart>();
         foreach (Transform t in carPart.getParts())
         {
             Renderer renderer = t.GetComponent<Renderer>();
-            renderer.materials[carPart.rimMaterialIndex].SetColor("_Color", c);
+            renderer.materials[carPart.rimMaterialIndex].SetColor("_Color", previousRimColor);
             renderer.materials[carPart.rimMaterialIndex].SetFloat("_GlossMapScale", this.previousRimColorGloss);
             renderer.materials[carPart.rimMaterialIndex].SetFloat("_Glossiness", this.previousRimColorGloss);
             renderer.materials[carPart.rimMaterialIndex].SetFloat("_Metallic", this.previousRimColorMetallic);
@@ -489,7 +487,7 @@ public class SetupCar : MonoBehaviour
             renderer.materials[carPart.discMaterialIndex].SetColor("_Color", Color.white);
         }
 
-        rimColor = c;
+        rimColor = previousRimColor;
         rimColorGloss = previousRimColorGloss;
         rimColorMetallic = previousRimColorMetallic;
     }

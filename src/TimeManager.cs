@@ -134,19 +134,18 @@ public class TimeManager : MonoBehaviour
 
     public void saveLeaveTime()
     {
-        DateTime time = networkTime;
-        PlayerPrefs.SetInt("LeaveTimeYear", time.Year);
+        PlayerPrefs.SetInt("LeaveTimeYear", networkTime.Year);
         PlayerPrefs.Save();
-        PlayerPrefs.SetInt("LeaveTimeMonth", time.Month);
+        PlayerPrefs.SetInt("LeaveTimeMonth", networkTime.Month);
         PlayerPrefs.Save();
-        PlayerPrefs.SetInt("LeaveTimeDay", time.Day);
+        PlayerPrefs.SetInt("LeaveTimeDay", networkTime.Day);
         PlayerPrefs.Save();
 
-        PlayerPrefs.SetInt("LeaveTimeHour", time.Hour);
+        PlayerPrefs.SetInt("LeaveTimeHour", networkTime.Hour);
         PlayerPrefs.Save();
-        PlayerPrefs.SetInt("LeaveTimeMinute", time.Minute);
+        PlayerPrefs.SetInt("LeaveTimeMinute", networkTime.Minute);
         PlayerPrefs.Save();
-        PlayerPrefs.SetInt("LeaveTimeSecond", time.Second);
+        PlayerPrefs.SetInt("LeaveTimeSecond", networkTime.Second);
         PlayerPrefs.Save();
     }
 
